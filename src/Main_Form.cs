@@ -1,5 +1,7 @@
 using System;
 using System.ComponentModel;
+using System.Drawing;
+using System.Linq;
 using System.Windows.Forms;
 
 using sdpApi1;      // the sdp wrapper classes
@@ -537,6 +539,51 @@ namespace ADF5902
             // Shared handler for controls whose change should recompute the register values; the
             // sender and event arguments are ignored.
             BuildRegisters();
+        }
+        //Menus
+        private void InitializeMenus()
+        {
+            // every menu starts at its first item, R counter first so the PFD is never divided by 0
+            Rcounter5902Box.SelectedIndex = 0;
+            foreach (ComboBox menu in AllControls(this).OfType<ComboBox>()) { menu.SelectedIndex = 0; }
+            // the chip's blocks start powered up
+            PUPLOBox.SelectedIndex = 1;
+            PUPTX1Box.SelectedIndex = 1;
+            PUPTX2Box.SelectedIndex = 1;
+            PUPADCBox.SelectedIndex = 1;
+            PUPVCOBox.SelectedIndex = 1;
+            // once more with every setting in place, so no register box starts green
+            BuildRegisters();
+        }
+        //Log
+        private void log(string message)
+        {
+            EventLog.AppendText(DateTime.Now.ToString("HH:mm:ss") + "  " + message + Environment.NewLine);
+            EventLog.SelectionStart = EventLog.TextLength;
+            EventLog.ScrollToCaret();
+        }
+        private void ShowHideStuff()
+        {
+            // the delays only matter while the ramp delay is enabled
+            DelayGroup.Visible = RampDelayBox.SelectedIndex == 1;
+        }
+        private void Limit_Check()
+        {
+            // flags the typed RF output outside its range and the reference above its maximum
+            string message = "";
+            if (RFout5902 * 2 < RFoutMin5902 || RFout5902 * 2 > RFoutMax5902)
+            {
+                RFOutFreq5902Box.BackColor = Color.Tomato;
+                message = "RF output must be " + RFoutMin5902 + " to " + RFoutMax5902 + " MHz. ";
+            }
+            else { RFOutFreq5902Box.BackColor = SystemColors.Window; }
+            if (REFin5902 > REFinMax5902)
+            {
+                RefFreq5902Box.BackColor = Color.Tomato;
+                message += "Reference must be at most " + REFinMax5902 + " MHz.";
+            }
+            else { RefFreq5902Box.BackColor = SystemColors.Window; }
+            StatusBarLabel.Text = message;
         }
         #endregion
     }

@@ -60,6 +60,8 @@ namespace ADF5902
              FRAC_LSB5902 = (UInt32)Math.Round(((((N5902 - INT5902) * Math.Pow(2, 12)) - FRAC_MSB5902) * Math.Pow(2, 13)));  // computes the remaining 13 bits of fractional part
                                                                                                                           //  C# will divide as integer if the operand values are all integers
                                                                                                                           // always cast numerator and denomenator as (double) before dividing.
+             if (FRAC_LSB5902 == 8192) { FRAC_LSB5902 = 0; FRAC_MSB5902++; } // rounding can reach 2^13: carry it into FRAC_MSB
+             if (FRAC_MSB5902 == 4096) { FRAC_MSB5902 = 0; INT5902++; }      // and FRAC_MSB's overflow into INT
              MOD5902 = (UInt32)Math.Pow(2,25); // Modulus is 2^ (25) 
              // This joins the two words back into one 25-bit FRAC for display: FRAC_MSB * 8192 +
              // FRAC_LSB. In the example that is 3072 * 8192 = 25165824, and 25165824 / 33554432 =
@@ -203,8 +205,7 @@ namespace ADF5902
                  ((FRAC_MSB5902 & 0xFFF) * Math.Pow(2, 5)) +                // 12 bits starting at 5
                  5);                                                        // 3 bits starting at 0
 
-             // FRAC_LSB is masked to 13 bits. Rounding can reach 8192, which the mask turns into
-             // 0.
+             // FRAC_LSB is masked to 13 bits. A rounding to 8192 was carried into FRAC_MSB above.
              Reg5902[6] = (UInt32)(((FRAC_LSB5902 & 0x1FFF) * Math.Pow(2, 5)) + 6);    // 13 bits starting at 5
 
              // This word packs the same R, doubler and divide-by-2 settings that were used for the
