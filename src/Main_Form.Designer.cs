@@ -57,6 +57,7 @@ namespace ADF5902
             Put(ConnectionSelectorGroup, "", USBselector = new RadioButton { Text = "USB adapter board", Checked = true, AutoSize = true });
             Put(ConnectionSelectorGroup, "", SDPSelector = new RadioButton { Text = "SDP controller", AutoSize = true });
             Put(ConnectionSelectorGroup, "", ConnectDeviceButton = new Button { Text = "Connect" });
+            ConnectDeviceButton.Click += ConnectDeviceButton_Click;
             Put(ConnectionSelectorGroup, "", ConnectingLabel = new Label { Text = "Connecting...", Visible = false });
             Put(ConnectionSelectorGroup, "", USBDelayBar = new ProgressBar { Maximum = 100, Visible = false });
 
@@ -178,6 +179,7 @@ namespace ADF5902
             box.SetBounds(45, y, 105, 22);
             button.Text = "Write R" + n;
             button.SetBounds(155, y - 1, 80, 24);
+            button.Click += delegate { WriteRegister(n, box); };
             RegisterGroup.Controls.AddRange(new Control[] { box, button });
         }
 

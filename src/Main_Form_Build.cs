@@ -436,12 +436,12 @@ namespace ADF5902
                  {
                      // Changed registers are sent from highest to lowest, so register 0 is always
                      // last. The writes go through the buttons' click handlers.
-                     if (Reg5902[16] != Old[16]) { R165902Button.PerformClick(); } //only write the registers that have changed...concern about flashing of pll
-                     if (Reg5902A[15] != OldA[15]) { R155902Button.PerformClick(); }
-                     if (Reg5902[14] != Old[14]) { R145902Button.PerformClick(); }
-                     if (Reg5902A[13] != OldA[13]) { R135902Button.PerformClick(); }
+                     if (Reg5902[16] != Old[16] || Reg5902A[16] != OldA[16] || Reg5902B[16] != OldB[16] || Reg5902C[16] != OldC[16]) { R165902Button.PerformClick(); } //only write the registers that have changed...concern about flashing of pll
+                     if (Reg5902[15] != Old[15] || Reg5902A[15] != OldA[15] || Reg5902B[15] != OldB[15] || Reg5902C[15] != OldC[15]) { R155902Button.PerformClick(); }
+                     if (Reg5902[14] != Old[14] || Reg5902A[14] != OldA[14] || Reg5902B[14] != OldB[14] || Reg5902C[14] != OldC[14]) { R145902Button.PerformClick(); }
+                     if (Reg5902[13] != Old[13] || Reg5902A[13] != OldA[13] || Reg5902B[13] != OldB[13] || Reg5902C[13] != OldC[13]) { R135902Button.PerformClick(); }
                      if (Reg5902[12] != Old[12]) { R125902Button.PerformClick(); }
-                     if (Reg5902A[11] != OldA[11]) { R115902Button.PerformClick(); }
+                     if (Reg5902[11] != Old[11]) { R115902Button.PerformClick(); }
 
                      // Registers 9 and 10 are constants, so they compare equal on every pass after
                      // the first.
@@ -469,11 +469,40 @@ namespace ADF5902
 
         //========================= USB routnes
 
+        private void ConnectDeviceButton_Click(object sender, EventArgs e)
+        {
+            if (USBselector.Checked) { Connect_CyUSB(); }
+        }
+
+        // Writes one register word to the connected board.
+        private void WriteToDevice(UInt32 data)
+        {
+            XferSuccess = false;
+            if (FirmwareLoaded && connectedDevice != null)
+            {
+                // the USB adapter takes the word's 4 bytes, least significant first
+                byte[] buffer = { (byte)data, (byte)(data >> 8), (byte)(data >> 16), (byte)(data >> 24) };
+                int length = buffer.Length;
+                XferSuccess = connectedDevice.ControlEndPt.XferData(ref buffer, ref length);
+            }
+            if (XferSuccess) { log("0x" + data.ToString("X8") + " written to device."); }
+            else { log("Writing failed."); }
+        }
+
+        // Write button n: registers 13 to 16 exist once per curve set, so A, B and C go before set 0.
+        private void WriteRegister(int n, TextBox box)
+        {
+            if (n >= 13) { WriteToDevice(Reg5902A[n]); WriteToDevice(Reg5902B[n]); WriteToDevice(Reg5902C[n]); }
+            WriteToDevice(Reg5902[n]);
+            box.BackColor = SystemColors.Control;
+        }
+
         public void Connect_CyUSB()
         {
             // This runs on the UI thread. DoEvents lets the status label paint before the device
             // work starts.
             log("Attempting USB board connection...");
+            FirmwareLoaded = false;
             ConnectingLabel.Visible = true;
             Application.DoEvents();
             // These numbers index the device list together with 0x456. The backup ID uses a
@@ -497,8 +526,8 @@ namespace ADF5902
                 if (connectedDevice != null) { FirmwareLoaded = connectedDevice.LoadExternalRam(Application.StartupPath + @"\adf4xxx_usb_fw_1_0.hex"); }
             }
 
-            // FirmwareLoaded is not cleared at the start of this method, so a result left over
-            // from an earlier attach can pass this check.
+            // FirmwareLoaded is cleared at the start of this method, so a result left over from
+            // an earlier attach cannot pass this check.
             if (FirmwareLoaded)
             {
                 log("Firmware loaded.");

@@ -1,7 +1,9 @@
 using System;
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using System.Reflection;
+using System.Threading;
 using System.Windows.Forms;
 using ADF5902;
 using Xunit;
@@ -17,6 +19,11 @@ class Window : IDisposable
     {
         foreach (string board in boards) { File.WriteAllText(Path.Combine(Bus, board), ""); }
         Environment.SetEnvironmentVariable("USB_BUS", Bus);
+        // a new start of the program: the static connection state begins empty
+        foreach (FieldInfo field in typeof(Main_Form).GetFields(BindingFlags.NonPublic | BindingFlags.Static))
+        {
+            field.SetValue(null, field.FieldType.IsValueType ? Activator.CreateInstance(field.FieldType) : null);
+        }
         Form = new Main_Form();
         Form.Show();
         Application.DoEvents();
@@ -28,6 +35,25 @@ class Window : IDisposable
     }
 
     public string Text(string name) { return Get<Control>(name).Text; }
+
+    public void Click(string button) { Get<Button>(button).PerformClick(); }
+
+    // lets the window run until done() holds, at most 15 seconds
+    public void Until(Func<bool> done)
+    {
+        for (DateTime end = DateTime.Now.AddSeconds(15); !done() && DateTime.Now < end; Thread.Sleep(50)) { Application.DoEvents(); }
+        Assert.True(done());
+    }
+
+    // the lines the board has received since the last call
+    public string[] Received(string board)
+    {
+        string[] lines = File.ReadAllLines(Path.Combine(Bus, board));
+        File.WriteAllText(Path.Combine(Bus, board), "");
+        return lines;
+    }
+
+    public static string Xfer(uint word) { return "xfer DD " + BitConverter.ToString(BitConverter.GetBytes(word)); }
 
     public void Dispose() { Form.Close(); }
 }
@@ -147,5 +173,91 @@ public class MainFormTests
             Assert.NotEqual(Color.Tomato, reference.BackColor);
             Assert.Equal("", status.Text);
         }
+    }
+
+    [Fact]
+    public void ConnectLoadsTheFirmwareOrSaysNoAdapterIsAttached()
+    {
+        using (Window window = new Window())
+        {
+            window.Click("ConnectDeviceButton");
+            Assert.Contains("No USB adapter board attached.", window.Text("EventLog"));
+        }
+        using (Window window = new Window("0456_B40D"))
+        {
+            window.Click("ConnectDeviceButton");
+            Assert.Equal("0456_B40D connected.", window.Get<ToolStripStatusLabel>("DeviceConnectionStatus").Text);
+            Assert.Contains("USB ready.", window.Text("EventLog"));
+            Assert.False(window.Get<Button>("ConnectDeviceButton").Enabled);
+            Assert.Equal(new[] { "firmware adf4xxx_usb_fw_2_0.hex" }, window.Received("0456_B40D"));
+        }
+    }
+
+    [Fact]
+    public void HotPlugSetsUpTheAdapterAndUnplugLetsConnectReportNoAdapter()
+    {
+        using (Window window = new Window())
+        {
+            File.WriteAllText(Path.Combine(window.Bus, "0456_B403"), ""); // the backup ID with its own firmware
+            window.Until(() => window.Text("EventLog").Contains("USB ready."));
+            Assert.Equal(new[] { "firmware adf4xxx_usb_fw_1_0.hex" }, window.Received("0456_B403"));
+            Assert.False(window.Get<Button>("ConnectDeviceButton").Enabled);
+
+            File.Delete(Path.Combine(window.Bus, "0456_B403"));
+            window.Until(() => window.Text("EventLog").Contains("USB device removal detected."));
+            Assert.Equal("0456_B403 removed.", window.Get<ToolStripStatusLabel>("DeviceConnectionStatus").Text);
+            window.Click("ConnectDeviceButton"); // the firmware loaded at attach must not count now
+            Assert.EndsWith("No USB adapter board attached. Try unplugging and re-plugging the USB cable." + Environment.NewLine, window.Text("EventLog"));
+        }
+    }
+
+    [Fact]
+    public void WriteButtonsSendTheirWordsToTheAdapter()
+    {
+        using (Window window = new Window())
+        {
+            window.Click("R05902Button");
+            Assert.Contains("Writing failed.", window.Text("EventLog"));
+        }
+        using (Window window = new Window("0456_B40D"))
+        {
+            window.Click("ConnectDeviceButton");
+            window.Received("0456_B40D");
+            window.Click("R55902Button");
+            Assert.Equal(new[] { "xfer DD 05-80-F1-00" }, window.Received("0456_B40D"));
+            Assert.Contains("0x00F18005 written to device.", window.Text("EventLog"));
+            window.Click("R135902Button"); // curve sets A, B, C, then set 0
+            Assert.Equal(new[] { Window.Xfer(0x322D), Window.Xfer(0x324D), Window.Xfer(0x326D), Window.Xfer(0x320D) }, window.Received("0456_B40D"));
+        }
+    }
+
+    [Fact]
+    public void AutoWriteSendsChangedRegistersHighestFirst()
+    {
+        using (Window window = new Window("0456_B40D"))
+        {
+            window.Click("ConnectDeviceButton");
+            window.Get<ToolStripMenuItem>("AutoWriteToolStripMenuItem").PerformClick();
+            window.Received("0456_B40D");
+            uint[] set0 = window.Get<uint[]>("Reg5902"), setA = window.Get<uint[]>("Reg5902A"), setB = window.Get<uint[]>("Reg5902B"), setC = window.Get<uint[]>("Reg5902C");
+
+            window.Get<CheckBox>("RefDoubler5902Box").Checked = true;
+            Assert.Equal(new[] { Window.Xfer(set0[7]), Window.Xfer(set0[5]) }, window.Received("0456_B40D"));
+            window.Get<NumericUpDown>("Step0Box").Value = 5; // register 15 of set 0 goes with its curve sets
+            Assert.Equal(new[] { Window.Xfer(setA[15]), Window.Xfer(setB[15]), Window.Xfer(setC[15]), Window.Xfer(0xAF) }, window.Received("0456_B40D"));
+            window.Get<ComboBox>("RampModeBox").SelectedIndex = 2;
+            Assert.Equal(new[] { Window.Xfer(0x110B) }, window.Received("0456_B40D"));
+            window.Get<ComboBox>("PUPLOBox").SelectedIndex = 0;
+            Assert.Equal(new[] { Window.Xfer(set0[0]) }, window.Received("0456_B40D"));
+        }
+    }
+
+    [Fact]
+    public void CloseResetsAndReleasesTheAdapter()
+    {
+        Window window = new Window("0456_B40D");
+        window.Click("ConnectDeviceButton");
+        window.Form.Close();
+        Assert.Equal(new[] { "reset", "closed" }, window.Received("0456_B40D").Skip(1));
     }
 }
