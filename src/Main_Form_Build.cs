@@ -3,6 +3,8 @@ using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 using CyUSB;
+using sdpApi1;
+using sdpApi1.Generic;
 
 namespace ADF5902
 {
@@ -472,13 +474,24 @@ namespace ADF5902
         private void ConnectDeviceButton_Click(object sender, EventArgs e)
         {
             if (USBselector.Checked) { Connect_CyUSB(); }
+            if (SDPSelector.Checked) { Connect_SDP(); }
         }
+
+        const byte LE = 0x01; // the controller's GPIO pin that drives the chip's LE
 
         // Writes one register word to the connected board.
         private void WriteToDevice(UInt32 data)
         {
             XferSuccess = false;
-            if (FirmwareLoaded && connectedDevice != null)
+            if (protocol)
+            {
+                // LE low, the word, LE high: the chip latches the word when LE rises
+                g_session.Clear(LE);
+                session.Write(data);
+                g_session.Set(LE);
+                XferSuccess = true;
+            }
+            else if (FirmwareLoaded && connectedDevice != null)
             {
                 // the USB adapter takes the word's 4 bytes, least significant first
                 byte[] buffer = { (byte)data, (byte)(data >> 8), (byte)(data >> 16), (byte)(data >> 24) };
@@ -580,6 +593,29 @@ namespace ADF5902
             }
             else { log("No USB adapter board attached. Try unplugging and re-plugging the USB cable."); }
             ConnectingLabel.Visible = false;
+        }
+
+        //========================= SDP routines
+
+        public void Connect_SDP()
+        {
+            log("Attempting SDP connection...");
+            try
+            {
+                sdp = new CsaController();
+                session = new Spi(sdp);
+                g_session = new Gpio(sdp);
+            }
+            catch
+            {
+                log("SDP connection failed.");
+                return;
+            }
+            protocol = true;
+            ConnectDeviceButton.Enabled = false;
+            DeviceConnectionStatus.Text = "SDP controller connected.";
+            DeviceConnectionStatus.ForeColor = Color.Green;
+            log("SDP connected.");
         }
 
          void usbDevices_DeviceAttached(object sender, EventArgs e)

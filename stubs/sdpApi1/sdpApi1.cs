@@ -17,7 +17,10 @@ namespace sdpApi1
             if (bus == null || !File.Exists(transcript)) { throw new IOException("No controller " + name + " on the bus."); }
         }
 
-        internal void Append(string line) { File.AppendAllText(transcript, line + "\n"); }
+        internal void Append(string line)
+        {
+            if (File.Exists(transcript)) { File.AppendAllText(transcript, line + "\n"); }
+        }
     }
 
     public class CsaController : SdpBase
@@ -33,10 +36,22 @@ namespace sdpApi1.Generic
     // the session that shifts 32-bit words out to the chip
     public class Spi
     {
+        readonly SdpBase controller;
+
+        public Spi(SdpBase controller) { this.controller = controller; }
+
+        public void Write(uint word) { controller.Append("spi " + word.ToString("X8")); }
     }
 
-    // the pin that drives the chip's LE
+    // the pins that drive the chip, its LE among them
     public class Gpio
     {
+        readonly SdpBase controller;
+
+        public Gpio(SdpBase controller) { this.controller = controller; }
+
+        public void Set(byte mask) { controller.Append("gpio set " + mask.ToString("X2")); }
+
+        public void Clear(byte mask) { controller.Append("gpio clear " + mask.ToString("X2")); }
     }
 }

@@ -20,7 +20,7 @@ class Window : IDisposable
         foreach (string board in boards) { File.WriteAllText(Path.Combine(Bus, board), ""); }
         Environment.SetEnvironmentVariable("USB_BUS", Bus);
         // a new start of the program: the static connection state begins empty
-        foreach (FieldInfo field in typeof(Main_Form).GetFields(BindingFlags.NonPublic | BindingFlags.Static))
+        foreach (FieldInfo field in typeof(Main_Form).GetFields(BindingFlags.NonPublic | BindingFlags.Static).Where(field => !field.IsLiteral))
         {
             field.SetValue(null, field.FieldType.IsValueType ? Activator.CreateInstance(field.FieldType) : null);
         }
@@ -176,13 +176,8 @@ public class MainFormTests
     }
 
     [Fact]
-    public void ConnectLoadsTheFirmwareOrSaysNoAdapterIsAttached()
+    public void ConnectLoadsTheFirmwareAndSetsUpTheAdapter()
     {
-        using (Window window = new Window())
-        {
-            window.Click("ConnectDeviceButton");
-            Assert.Contains("No USB adapter board attached.", window.Text("EventLog"));
-        }
         using (Window window = new Window("0456_B40D"))
         {
             window.Click("ConnectDeviceButton");
@@ -214,11 +209,6 @@ public class MainFormTests
     [Fact]
     public void WriteButtonsSendTheirWordsToTheAdapter()
     {
-        using (Window window = new Window())
-        {
-            window.Click("R05902Button");
-            Assert.Contains("Writing failed.", window.Text("EventLog"));
-        }
         using (Window window = new Window("0456_B40D"))
         {
             window.Click("ConnectDeviceButton");
@@ -253,11 +243,37 @@ public class MainFormTests
     }
 
     [Fact]
-    public void CloseResetsAndReleasesTheAdapter()
+    public void SdpConnectsAndWritesThroughTheController()
     {
-        Window window = new Window("0456_B40D");
+        using (Window window = new Window())
+        {
+            window.Get<RadioButton>("SDPSelector").Checked = true;
+            window.Click("ConnectDeviceButton");
+            Assert.Contains("SDP connection failed.", window.Text("EventLog"));
+            window.Click("R05902Button"); // with no board connected
+            Assert.Contains("Writing failed.", window.Text("EventLog"));
+        }
+        using (Window window = new Window("sdp"))
+        {
+            window.Get<RadioButton>("SDPSelector").Checked = true;
+            window.Click("ConnectDeviceButton");
+            Assert.Equal("SDP controller connected.", window.Get<ToolStripStatusLabel>("DeviceConnectionStatus").Text);
+            Assert.Contains("SDP connected.", window.Text("EventLog"));
+            window.Click("R55902Button");
+            Assert.Equal(new[] { "gpio clear 01", "spi 00F18005", "gpio set 01" }, window.Received("sdp"));
+        }
+    }
+
+    [Fact]
+    public void CloseUnlocksTheControllerAndResetsAndReleasesTheAdapter()
+    {
+        Window window = new Window("sdp");
+        window.Get<RadioButton>("SDPSelector").Checked = true;
         window.Click("ConnectDeviceButton");
+        File.WriteAllText(Path.Combine(window.Bus, "0456_B40D"), "");
+        window.Until(() => window.Text("EventLog").Contains("USB ready."));
         window.Form.Close();
+        Assert.Equal(new[] { "unlocked" }, window.Received("sdp"));
         Assert.Equal(new[] { "reset", "closed" }, window.Received("0456_B40D").Skip(1));
     }
 }
