@@ -73,7 +73,7 @@ namespace CyUSB
         public string FriendlyName { get; private set; }
         public CyControlEndPoint ControlEndPt { get; private set; }
 
-        public CyFX2Device(string path, string name)
+        internal CyFX2Device(string path, string name)
         {
             transcript = path;
             FriendlyName = name;

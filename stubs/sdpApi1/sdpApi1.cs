@@ -13,7 +13,7 @@ namespace sdpApi1
         protected SdpBase(string name)
         {
             string bus = Environment.GetEnvironmentVariable("USB_BUS");
-            transcript = bus == null ? name : Path.Combine(bus, name);
+            transcript = Path.Combine(bus ?? "", name);
             if (bus == null || !File.Exists(transcript)) { throw new IOException("No controller " + name + " on the bus."); }
         }
 
