@@ -33,9 +33,9 @@ namespace ADF5902
              UInt32 RampStatus = 0;
 
 
-             RFout5902 = Convert.ToDouble(RFOutFreq5902Box.Text);//Output frequency must come in as MHz. It will be converted to Hz before going to chip.
+             if (!double.TryParse(RFOutFreq5902Box.Text, out RFout5902)) { return; } //Output frequency must come in as MHz. It will be converted to Hz before going to chip.
              RFout5902 = RFout5902 / 2;  // because it is full range, output frequency gets divided by 2;
-             REFin5902 = Convert.ToDouble(RefFreq5902Box.Text); //Reference input frequency must come in as MHz.  It will be converted to Hz before going to chip.
+             if (!double.TryParse(RefFreq5902Box.Text, out REFin5902)) { return; } //Reference input frequency must come in as MHz.  It will be converted to Hz before going to chip.
 
              // The combo index runs 0 to 31 for R = 1 to 32, so index 31 gives 32 in both
              // branches. Register 7 keeps only 5 bits of R, so R = 32 is written to the chip as 0.

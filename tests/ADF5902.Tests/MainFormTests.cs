@@ -92,6 +92,10 @@ public class MainFormTests
             window.Get<CheckBox>("RefD25902Box").Checked = true;
             Assert.Equal(new[] { "25", "483", "0", "3C60005", "AC47" },
                 new[] { window.Text("PFD5902Box"), window.Text("INT5902Box"), window.Text("FRAC5902Box"), window.Text("R55902Box"), window.Text("R75902Box") });
+
+            window.Get<TextBox>("RefFreq5902Box").Text = ""; // cleared to type a new value: the words stay until it is a number
+            window.Get<TextBox>("RFOutFreq5902Box").Text = "";
+            Assert.Equal("3C60005", window.Text("R55902Box"));
         }
     }
 
