@@ -72,7 +72,7 @@ namespace ADF5902
 
              // Frequency resolution in Hz is PFD / 2^25, scaled from MHz. A 100 MHz PFD gives
              // about 2.98 Hz.
-             ChannelSpacing5902Label.Text = ((PFDFreq5902 / (double)MOD5902)*1E6).ToString("r") ;
+             ChannelSpacing5902Label.Text = ((PFDFreq5902 / MOD5902)*1E6).ToString("r") ;
              INT5902Box.Text = INT5902.ToString();
              MOD5902Box.Text = MOD5902.ToString();
              FRAC5902Box.Text = FRAC5902.ToString();
@@ -91,7 +91,7 @@ namespace ADF5902
 
              //  this builds sawtooth deviations from user supplied DEV, DEV Offset, and PFD Freq
              // the DEV offset is clock divided, and it multiplies the DEV value
-             Fdev0 = ((double)PFDFreq5902*1e6 / Math.Pow(2, 25)) * ((double)DEV0Box.Value * Math.Pow(2, (double)DEVOff0Box.Value));
+             Fdev0 = (PFDFreq5902*1e6 / Math.Pow(2, 25)) * ((double)DEV0Box.Value * Math.Pow(2, (double)DEVOff0Box.Value));
              Fdev0Label.Text = (Fdev0/1000).ToString("N6");
              // The total sweep is the step deviation times the number of steps. It is divided by
              // 1000 so the label shows kHz.
@@ -99,43 +99,43 @@ namespace ADF5902
              TotalDev0Label.Text = (TotalDev0/1000).ToString("N6");
              // One step lasts CLK1 * CLK2 PFD periods. Example: CLK1 = 10, CLK2 = 100 and a 100
              // MHz PFD gives 1000 / 1e8 = 10 us per step.
-             TimePerStep0 = (double)CLK1Box.Value * (double)CLKDividerBox2_0.Value * (1 / ((double)PFDFreq5902*1e6)); // each step is this many seconds
+             TimePerStep0 = (double)CLK1Box.Value * (double)CLKDividerBox2_0.Value * (1 / (PFDFreq5902*1e6)); // each step is this many seconds
              TimePerRamp0 = TimePerStep0 * (double)Step0Box.Value; // each ramp is this many seconds
              TimePerRamp0Label.Text = (TimePerRamp0*1e6).ToString("N6"); // each ramp in microseconds
              
 
              // Curve set A uses the same formula as set 0, with its own DEV, offset, step count
              // and CLK2 divider. CLK1 is shared by all four sets.
-             Fdev1 = ((double)PFDFreq5902*1e6 / Math.Pow(2, 25)) * ((double)DEV1Box.Value * Math.Pow(2, (double)DEVOff1Box.Value));
+             Fdev1 = (PFDFreq5902*1e6 / Math.Pow(2, 25)) * ((double)DEV1Box.Value * Math.Pow(2, (double)DEVOff1Box.Value));
              Fdev1Label.Text = (Fdev1/1000).ToString("N6");
              TotalDev1 = Fdev1 * (double)Step1Box.Value;
              TotalDev1Label.Text = (TotalDev1/1000).ToString("N6");
-             TimePerStep1 = (double)CLK1Box.Value * (double)CLKDividerBox2_1.Value * (1 /((double)PFDFreq5902 * 1e6)); // each step is this many seconds
+             TimePerStep1 = (double)CLK1Box.Value * (double)CLKDividerBox2_1.Value * (1 /(PFDFreq5902 * 1e6)); // each step is this many seconds
              TimePerRamp1 = TimePerStep1 * (double)Step1Box.Value; // each ramp is this many seconds
              TimePerRamp1Label.Text = (TimePerRamp1*1e6).ToString("N6"); // each ramp in microseconds
 
              // Curve set B, computed the same way as set 0.
-             Fdev2 = ((double)PFDFreq5902*1e6 / Math.Pow(2, 25)) * ((double)DEV2Box.Value * Math.Pow(2, (double)DEVOff2Box.Value));
+             Fdev2 = (PFDFreq5902*1e6 / Math.Pow(2, 25)) * ((double)DEV2Box.Value * Math.Pow(2, (double)DEVOff2Box.Value));
              Fdev2Label.Text = (Fdev2/1000).ToString("N6");
              TotalDev2 = Fdev2 * (double)Step2Box.Value;
              TotalDev2Label.Text = (TotalDev2/1000).ToString("N6");
-             TimePerStep2 = (double)CLK1Box.Value * (double)CLKDividerBox2_2.Value * (1/((double)PFDFreq5902 * 1e6)); // each step is this many seconds
+             TimePerStep2 = (double)CLK1Box.Value * (double)CLKDividerBox2_2.Value * (1/(PFDFreq5902 * 1e6)); // each step is this many seconds
              TimePerRamp2 = TimePerStep2 * (double)Step2Box.Value; // each ramp is this many seconds
              TimePerRamp2Label.Text = (TimePerRamp2*1e6).ToString("N6"); // each ramp in microseconds
 
              // Curve set C, computed the same way as set 0.
-             Fdev3 = ((double)PFDFreq5902*1e6 / Math.Pow(2, 25)) * ((double)DEV3Box.Value * Math.Pow(2, (double)DEVOff3Box.Value));
+             Fdev3 = (PFDFreq5902*1e6 / Math.Pow(2, 25)) * ((double)DEV3Box.Value * Math.Pow(2, (double)DEVOff3Box.Value));
              Fdev3Label.Text = (Fdev3/1000).ToString("N6");
              TotalDev3 = Fdev3 * (double)Step3Box.Value;
              TotalDev3Label.Text = (TotalDev3 /1000).ToString("N6");
-             TimePerStep3 = (double)CLK1Box.Value * (double)CLKDividerBox2_3.Value * (1 / ((double)PFDFreq5902 * 1e6)); // each step is this many seconds
+             TimePerStep3 = (double)CLK1Box.Value * (double)CLKDividerBox2_3.Value * (1 / (PFDFreq5902 * 1e6)); // each step is this many seconds
              TimePerRamp3 = TimePerStep3 * (double)Step3Box.Value; // each ramp is this many seconds
              TimePerRamp3Label.Text = (TimePerRamp3*1e6).ToString("N6"); // each ramp in microseconds
              
 
              // build the delay and adjust it as the user changes the delay value and whether or not cand CLK settings
-             if (DelayCLKSelectBox.SelectedIndex == 0) { DelayLabel.Text = ((1/((double)PFDFreq5902 * 1e6)) * (double)Delay0Box.Value * 1e6).ToString("N3"); }
-             else { DelayLabel.Text = ((1/((double)PFDFreq5902 * 1e6)) * (double)Delay0Box.Value * (double)CLK1Box.Value * 1e6).ToString("N3"); }
+             if (DelayCLKSelectBox.SelectedIndex == 0) { DelayLabel.Text = ((1/(PFDFreq5902 * 1e6)) * (double)Delay0Box.Value * 1e6).ToString("N3"); }
+             else { DelayLabel.Text = ((1/(PFDFreq5902 * 1e6)) * (double)Delay0Box.Value * (double)CLK1Box.Value * 1e6).ToString("N3"); }
 
 
 //==========Regster Builder==============================================================
@@ -226,7 +226,7 @@ namespace ADF5902
 
              // Registers 9 and 10 are fixed words that no user input can change.
              Reg5902[9] = 671136041;
-             Reg5902[10] = 489858634; ;
+             Reg5902[10] = 489858634;
 
              Reg5902[11] = (UInt32)((1 * Math.Pow(2, 12)) +
                  (SDResetBox.SelectedIndex * Math.Pow(2, 11)) +
