@@ -520,12 +520,12 @@ namespace ADF5902
             Application.DoEvents();
             // These numbers index the device list together with 0x456. The backup ID uses a
             // different firmware image.
-            int default_fw_vid = 0xB40D; // PID = 46093;  the Product ID
-            int backup_fw_vid = 0xB403; // PID = 46083 this will download firmware if the first one fails. edit for your board
+            int default_fw_pid = 0xB40D; // PID = 46093;  the Product ID
+            int backup_fw_pid = 0xB403; // PID = 46083 this will download firmware if the first one fails. edit for your board
 
             // The cast returns null when no FX2 device with the default ID is present. That null
             // sends the code to the backup ID.
-            connectedDevice = usbDevices[0x456, default_fw_vid] as CyFX2Device;
+            connectedDevice = usbDevices[0x456, default_fw_pid] as CyFX2Device;
 
             if (connectedDevice != null)
             {
@@ -535,7 +535,7 @@ namespace ADF5902
             }
             else // try backup firmware
             {
-                connectedDevice = usbDevices[0x456, backup_fw_vid] as CyFX2Device;
+                connectedDevice = usbDevices[0x456, backup_fw_pid] as CyFX2Device;
                 if (connectedDevice != null) { FirmwareLoaded = connectedDevice.LoadExternalRam(Application.StartupPath + @"\adf4xxx_usb_fw_1_0.hex"); }
             }
 
@@ -624,11 +624,11 @@ namespace ADF5902
             // loaded.
             FirmwareLoaded = false;
             ConnectingLabel.Visible = true;
-            int default_fw_vid = 0xB40D; // PID = 46093;  the Product ID
-            int backup_fw_vid = 0xB403; // PID = 46083 this will download firmware if the first one fails. edit for your board
+            int default_fw_pid = 0xB40D; // PID = 46093;  the Product ID
+            int backup_fw_pid = 0xB403; // PID = 46083 this will download firmware if the first one fails. edit for your board
 
             // This is the same default-then-backup lookup and firmware load as in Connect_CyUSB.
-            connectedDevice = usbDevices[0x456, default_fw_vid] as CyFX2Device;
+            connectedDevice = usbDevices[0x456, default_fw_pid] as CyFX2Device;
 
             if (connectedDevice != null)
             {
@@ -636,7 +636,7 @@ namespace ADF5902
             }
             else // try backup firmware
             {
-                connectedDevice = usbDevices[0x456, backup_fw_vid] as CyFX2Device;
+                connectedDevice = usbDevices[0x456, backup_fw_pid] as CyFX2Device;
                 if (connectedDevice != null) { FirmwareLoaded = connectedDevice.LoadExternalRam(Application.StartupPath + @"\adf4xxx_usb_fw_1_0.hex"); }
             }
 
